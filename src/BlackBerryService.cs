@@ -42,6 +42,7 @@ namespace Grace {
             // start listener
             this.tcpListener = new TcpListener(IPAddress.Any, port);
             this.listenThread = new Thread(new ThreadStart(ListenForClients));
+            this.listenThread.IsBackground = true;
             this.listenThread.Start();
         }
 
@@ -213,6 +214,11 @@ namespace Grace {
                 malcolm.Start();
                 string test = malcolm.StandardError.ReadToEnd();
                 malcolm.WaitForExit();
+
+                this.wavRecognizer = new WavRecognizer();
+                this.wavRecognizer.Recognition += new EventHandler(this.Recognition);
+                this.wavRecognizer.Done += new EventHandler(this.Done);
+                this.wavRecognizer.Recognize(test);
             }
             catch (Exception ex) {
                 this.SendResponse("ERROR: " + ex.Message, true);

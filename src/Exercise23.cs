@@ -59,6 +59,17 @@ namespace Grace {
 		#endregion
 
 		/// <summary>
+		/// Listens with the test grammar, whose rules Rule1 and Rule2 ask for the time and the name.
+		/// </summary>
+		private void Exercise23_Load(object sender, System.EventArgs e) {
+			recognizer = new SpSharedRecoContext();
+			recognizer.Recognition += new _ISpeechRecoContextEvents_RecognitionEventHandler(Recognized);
+			ISpeechRecoGrammar grammar = recognizer.CreateGrammar(0);
+			grammar.CmdLoadFromFile("data\\exercise23.xml", SpeechLoadOption.SLOStatic);
+			grammar.CmdSetRuleIdState(0, SpeechRuleState.SGDSActive);
+		}
+
+		/// <summary>
 		/// Dispatches on the recognized rule name. Unlisted rules only update the text box and the
 		/// log.
 		/// </summary>

@@ -68,6 +68,7 @@ namespace Grace {
         private int numVoiceFragments;
         private IGraceForm form;
 
+        private Timer timer;
         private Timer pauseTimer;
         private Timer listeningTimer1;
         private Timer listeningTimer2;
@@ -147,6 +148,11 @@ namespace Grace {
             Email.QuestionAnswered += EmailQuestionAnswered;
             
             listeningWindow = new OutputWindow("", "", Color.White, false, 0);
+            
+            timer = new Timer();
+            timer.Interval = 1000; // every 1 second
+            timer.Tick += new EventHandler(Timer_Tick);
+            timer.Start();
             
             hibernateTimer = new Timer();
             hibernateTimer.Interval = 1000; // every 1 second
@@ -290,7 +296,7 @@ namespace Grace {
         private void Timer_Tick(object sender, EventArgs eArgs) {
             string[] fileNames = new string[] { "core.txt", "words.txt", "transformations.txt", "rules.txt", "programs.txt", "voice_commands.txt" };
             foreach (string file in fileNames) {
-                FileInfo fi = new FileInfo(dataDirectory + "\\" + file);
+                FileInfo fi = new FileInfo(dataDirectory + "/" + file);
                 // The indexer throws if a name is missing from fileSizes, so this list must match
                 // the keys set in InitializeData.
                 if (fi.Length != this.fileSizes[file]) {
@@ -349,6 +355,7 @@ namespace Grace {
                 // A new instance replaces the old one, so the event handlers must be attached
                 // again on every reload.
                 this.plato = new PlatoInstance(core, userData, words, userDataMapping, transformations, rules, programs);
+                GraceService.Plato = this.plato;
                 this.plato.Brain.TestMode = false;
                 this.plato.RequireConfirmation = true;
                 this.plato.StateChanged += new EventHandler(this.StateChanged);
@@ -426,6 +433,26 @@ namespace Grace {
                 string message = "An error occured compiling the voice recognition grammar: " + e.Message;
                 throw new Exception(message, e);
             }
+        }
+        
+        /// <summary>
+        /// Listens with the grammar that InitializeVoiceGrammar compiled last. A recognizer it
+        /// replaces is switched off first, so one utterance is not handled twice.
+        /// </summary>
+        private void InitializeVoiceRecognition() {
+            this.grammarFile = this.dataDirectory + "\\voice_grammar" + this.voiceGrammarCompileCount + ".cfg";
+            if (this.recognizer != null) {
+                this.recognizer.State = SpeechRecoContextState.SRCS_Disabled;
+            }
+            
+            this.recognizer = new SpSharedRecoContext();
+            this.recognizer.Recognition += new SpeechLib._ISpeechRecoContextEvents_RecognitionEventHandler(Recognized);
+            this.recognizer.SoundStart += new SpeechLib._ISpeechRecoContextEvents_SoundStartEventHandler(SoundStart);
+            this.recognizer.SoundEnd += new SpeechLib._ISpeechRecoContextEvents_SoundEndEventHandler(SoundEnd);
+            
+            this.grammar = this.recognizer.CreateGrammar(0);
+            this.grammar.CmdLoadFromFile(this.grammarFile, SpeechLib.SpeechLoadOption.SLOStatic);
+            this.grammar.CmdSetRuleIdState(0, SpeechLib.SpeechRuleState.SGDSActive);
         }
         
         public string GrammarFile {

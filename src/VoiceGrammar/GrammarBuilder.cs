@@ -124,9 +124,9 @@ namespace Grace.VoiceGrammar {
             foreach (var thing in thingsInList) {
                 int x;
                 // Only word entities are listed, and words that parse as integers are left out.
-                if (thing.IsWord && !int.TryParse(Util.UnWord(thing.Id), out x)) { // workaround, we don't want integers on their own
+                if (thing.IsWord && !int.TryParse(Plato.Core.Util.UnWord(thing.Id), out x)) { // workaround, we don't want integers on their own
                     grammar.Append("<P>");
-                    grammar.Append(Util.UnWord(thing.Id));
+                    grammar.Append(Plato.Core.Util.UnWord(thing.Id));
                     grammar.Append("</P>\r\n");
                 }
             }
