@@ -165,6 +165,7 @@ namespace Plato.Core {
             }
 
             public void Set(string attributeId, IEntity value) {
+                brain.GetOrCreate(attributeId);
                 Attributes[attributeId] = value;
                 brain.RecordAttribute(this, attributeId, value);
             }
