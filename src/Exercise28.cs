@@ -136,6 +136,9 @@ namespace Grace
         {
             if (disposing && (components != null))
             {
+                // Mono's NotifyIcon does not join its container, and left to its finalizer it
+                // takes the program down at exit.
+                this.trayIcon.Dispose();
                 components.Dispose();
             }
             base.Dispose(disposing);

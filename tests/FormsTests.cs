@@ -4,12 +4,8 @@ using SpeechLib;
 using Xunit;
 
 namespace Grace.Tests {
-    public class FormsTests {
-        private readonly RecordingForm form = new RecordingForm();
-        private readonly Grace grace;
-
+    public class FormsTests : GraceTest {
         public FormsTests() {
-            grace = new Grace("data", form);
             form.Show();
         }
 

@@ -5,14 +5,7 @@ using Plato.Core;
 using Xunit;
 
 namespace Grace.Tests {
-    public class GraceTests {
-        private readonly RecordingForm form = new RecordingForm();
-        private readonly Grace grace;
-
-        public GraceTests() {
-            grace = new Grace("data", form);
-        }
-
+    public class GraceTests : GraceTest {
         private int State {
             get { return Private.Get<int>(grace, "state"); }
         }

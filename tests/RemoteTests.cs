@@ -3,9 +3,8 @@ using System.Text;
 using Xunit;
 
 namespace Grace.Tests {
-    public class RemoteTests {
+    public class RemoteTests : GraceTest {
         private static BlackBerryService phone;
-        private readonly Grace grace = new Grace("data", new RecordingForm());
 
         public RemoteTests() {
             if (phone == null) {

@@ -14,7 +14,7 @@ namespace Grace.Tests {
     /// <summary>
     /// The main window as Program creates it, remembering the balloons Grace shows.
     /// </summary>
-    class RecordingForm : Exercise28, IGraceForm {
+    public class RecordingForm : Exercise28, IGraceForm {
         public readonly List<string> Balloons = new List<string>();
 
         void IGraceForm.ShowBalloon(string text) {
@@ -23,6 +23,25 @@ namespace Grace.Tests {
 
         void IGraceForm.ShowBalloon(string caption, string text) {
             Balloons.Add(caption + ": " + text);
+        }
+    }
+
+    /// <summary>
+    /// Grace over the shipped data with its main window, as Program creates them.
+    /// </summary>
+    public abstract class GraceTest : IDisposable {
+        protected readonly RecordingForm form = new RecordingForm();
+        protected readonly Grace grace;
+
+        protected GraceTest() {
+            grace = new Grace("data", form);
+        }
+
+        /// <summary>
+        /// Grace's timers still use the window; only its tray icon goes, as it does at exit.
+        /// </summary>
+        public void Dispose() {
+            Private.Get<NotifyIcon>(form, "trayIcon").Dispose();
         }
     }
 
