@@ -138,7 +138,7 @@ namespace Grace.Tests {
             Assert.Same(before, reloading.PlatoInstance);
 
             File.AppendAllText(Path.Combine(data, "words.txt"), "'Sammy' SamSmith\n");
-            Private.Call(reloading, "Timer_Tick", null, EventArgs.Empty);
+            Private.Pump(() => form.Balloons.Count > 0);
             Assert.Equal(new[] { "Reloaded data: words.txt" }, form.Balloons);
             Assert.NotSame(before, reloading.PlatoInstance);
             Assert.Equal("Sam Smith is a person.", GraceService.Plato.ProcessInput("who is Sammy?", true, false));
