@@ -135,7 +135,7 @@ namespace SpeechLib {
         }
 
         /// <summary>
-        /// SoundStart, Recognition when the line matches an active rule, then SoundEnd, on the
+        /// SoundStart and SoundEnd, then Recognition when the line matches an active rule, on the
         /// thread that created the context. A disabled context hears nothing.
         /// </summary>
         private void Hear(string line) {
@@ -143,12 +143,12 @@ namespace SpeechLib {
                 if (State == SpeechRecoContextState.SRCS_Enabled && SoundStart != null) {
                     SoundStart(1, 0);
                 }
+                if (State == SpeechRecoContextState.SRCS_Enabled && SoundEnd != null) {
+                    SoundEnd(1, 0);
+                }
                 var result = grammar == null ? null : grammar.Recognize(line);
                 if (State == SpeechRecoContextState.SRCS_Enabled && result != null && Recognition != null) {
                     Recognition(1, 0, SpeechRecognitionType.SRTStandard, result);
-                }
-                if (State == SpeechRecoContextState.SRCS_Enabled && SoundEnd != null) {
-                    SoundEnd(1, 0);
                 }
             };
             if (thread != null) {
