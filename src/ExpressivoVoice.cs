@@ -52,7 +52,7 @@ namespace Grace {
             }
 
             // A new connection per call, sending one UTF-8 line "SayIt|<text>\r\n" to port 17024
-            // on the loopback address.
+            // on the loopback address, closed again once sent.
             var sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             var serverAddr = IPAddress.Parse("127.0.0.1");
             var endPoint = new IPEndPoint(serverAddr, 17024);
@@ -63,6 +63,8 @@ namespace Grace {
             } catch (Exception e) {
                 // Failures are only logged, so callers carry on as if the text was spoken.
                 log.Error("Couldn't connect to Expressivo: " + e.Message, e);
+            } finally {
+                sock.Close();
             }
         }
 

@@ -113,7 +113,8 @@ namespace Grace.Tests {
     }
 
     /// <summary>
-    /// Stands where the Expressivo server listens and returns the first line said to it.
+    /// Stands where the Expressivo server listens and returns the first line said to it, once the
+    /// speaker has closed its connection.
     /// </summary>
     class Speaker : IDisposable {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 17024);
@@ -131,8 +132,10 @@ namespace Grace.Tests {
             var buffer = new byte[4096];
             var stream = accept.Result.GetStream();
             var text = "";
-            while (!text.EndsWith("\r\n")) {
-                text += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+            stream.ReadTimeout = 5000;
+            int read;
+            while ((read = stream.Read(buffer, 0, buffer.Length)) > 0) {
+                text += Encoding.UTF8.GetString(buffer, 0, read);
             }
             accept.Result.Close();
             return text.Substring(0, text.Length - 2);
