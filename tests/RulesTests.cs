@@ -28,6 +28,8 @@ namespace Grace.Tests {
                          Assert.Throws<Exception>(() => Parser.Parse("yes\n\nwho is {first_name")).Message);
             Assert.Equal("The voice command specification is empty.",
                          Assert.Throws<Exception>(() => Parser.ParseVoiceFragment("animal: ")).Message);
+            Assert.Equal("The group '[dog | cat' is missing its closing bracket.",
+                         Assert.Throws<Exception>(() => Parser.ParseVoiceFragment("who is a [dog | cat")).Message);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Grace.VoiceCommands {
             string type = null;
             // The name prefix must be followed by a colon and a space. Without a prefix the
             // fragment is a command.
-            var match = Regex.Match(str, "^([A-Za-z0-9+-_]+): "); // check for a type
+            var match = Regex.Match(str, "^([A-Za-z0-9+\\-_]+): "); // check for a type
             if (match.Success) {
                 type = match.Groups[1].Value;
                 str = str.Substring(match.Length, str.Length - match.Length);            
@@ -89,6 +89,10 @@ namespace Grace.VoiceCommands {
                         state = 0;
                     }
                 }
+            }
+
+            if (state != 0) {
+                throw new Exception(String.Format("The group '{0}' is missing its closing bracket.", complexToken));
             }
 
             return new TokenList(tokens, false, false);
