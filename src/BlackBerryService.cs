@@ -77,6 +77,9 @@ namespace Grace {
 
             do {
                 bytesRead = 0;
+                if (totalBytesRead + 4096 > data.Length) {
+                    Array.Resize(ref data, data.Length * 2);
+                }
                 try {
                     //blocks until a client sends a message
                     bytesRead = this.clientStream.Read(data, totalBytesRead, 4096);
@@ -84,11 +87,13 @@ namespace Grace {
                 }
                 catch {
                     //a socket error has occured
+                    this.tcpClient.Close();
                     return;
                 }
 
                 if (bytesRead == 0) {
                     //the client has disconnected from the server
+                    this.tcpClient.Close();
                     return;
                 } //end if
 
@@ -182,6 +187,7 @@ namespace Grace {
                 if (retroCode.ExitCode != 1) {
                     throw new Exception("RetroCode returned an error code: " + retroCode.ExitCode);
                 }
+                retroCode.Dispose();
             }
             catch (Exception ex) {
                 string s = "An error occured converting the audio file to a WAV: " + ex.Message;
@@ -214,6 +220,7 @@ namespace Grace {
                 malcolm.Start();
                 string test = malcolm.StandardError.ReadToEnd();
                 malcolm.WaitForExit();
+                malcolm.Dispose();
 
                 this.wavRecognizer = new WavRecognizer();
                 this.wavRecognizer.Recognition += new EventHandler(this.Recognition);
@@ -278,9 +285,12 @@ namespace Grace {
                 plato.StateChanged2 += new EventHandler(this.StateChanged);
                 stateChangedFlag = false;
 
-                response = plato.ProcessInput(commandOrQuery, true, true);
-
-                plato.StateChanged2 -= new EventHandler(this.StateChanged);
+                try {
+                    response = plato.ProcessInput(commandOrQuery, true, true);
+                }
+                finally {
+                    plato.StateChanged2 -= new EventHandler(this.StateChanged);
+                }
                 if (String.IsNullOrEmpty(response)) {
                     if (commandOrQuery.EndsWith("?") || commandOrQuery.ToLower().StartsWith("what") || commandOrQuery.ToLower().StartsWith("where")) {
                         response = "?";

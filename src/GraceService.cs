@@ -38,8 +38,11 @@ namespace Grace {
                 if (!String.IsNullOrEmpty(commandOrQuery) && commandOrQuery.Substring(0, 1) == commandOrQuery.Substring(0, 1).ToUpper()) {
                     commandOrQuery = commandOrQuery.Substring(0, 1).ToLower() + commandOrQuery.Substring(1, commandOrQuery.Length - 1);
                 }
-                result = Plato.ProcessInput(commandOrQuery, true, false);
-                Plato.StateChanged2 -= StateChanged;
+                try {
+                    result = Plato.ProcessInput(commandOrQuery, true, false);
+                } finally {
+                    Plato.StateChanged2 -= StateChanged;
+                }
                 // With an empty reply, a question gets "?", and a command gets "Done" only if the
                 // state changed.
                 if (String.IsNullOrEmpty(result)) {
