@@ -428,6 +428,7 @@ namespace Grace {
                         break;
                     }
                 }
+                p.Dispose();
                 
             } catch (Exception e) {
                 string message = "An error occured compiling the voice recognition grammar: " + e.Message;
@@ -472,7 +473,7 @@ namespace Grace {
         /// 3 seconds.
         /// </summary>
         private void SoundStart(int StreamNumber, object StreamPosition) {
-            if (this.state == LISTENING) {
+            if (this.state == LISTENING && this.listeningTimer1 != null) {
                 this.listeningTimer1.Stop();
                 this.listeningTimer1 = null;
             }
